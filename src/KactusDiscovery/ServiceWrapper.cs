@@ -11,12 +11,12 @@ namespace KactusDiscovery
         /// <summary>
         /// Crea el canal hacia net.tcp://IP:PUERTO/ nombre del contrato sin la I inicial
         /// </summary>
-        /// <param name="valueA">IP DESTINO</param>
-        /// <param name="valueB">PUERTO</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="pStIpDestino">IP DESTINO</param>
+        /// <param name="pStPuerto">PUERTO</param>
+        public ServiceWrapper(string pStIpDestino, string pStPuerto)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name.Substring(1));
+            EndpointAddress direccion = new EndpointAddress("net.tcp://" + pStIpDestino + ":" + pStPuerto + "/" + typeof(T).Name.Substring(1));
             Channel = new ChannelFactory<T>(binding, direccion).CreateChannel();
         }
     }

@@ -12,9 +12,9 @@ namespace KBpVariaBD
         /// <summary>
         /// Agrega la configuracion como la URL y el puerto donde hostea el servicio
         /// </summary>
-        /// <param name="valueA">IP DESTINO</param>
-        /// <param name="valueB">PUERTO</param>
-        void Set_Appserver(string valueA, string valueB);
+        /// <param name="pStIpDestino">IP DESTINO</param>
+        /// <param name="pStPuerto">PUERTO</param>
+        void Set_Appserver(string pStIpDestino, string pStPuerto);
         /// <summary>
         /// Realiza la autenticacion de cada usuario
         /// </summary>

@@ -20,11 +20,11 @@ namespace KBpVariaBD
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_IpDestino;
+        string g_Puerto;
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_IpDestino, g_Puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -237,11 +237,11 @@ namespace KBpVariaBD
             }
         }
         #endregion
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStIpDestino, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<ServiceReference.IKBpVariaWCF>(valueA, valueB).Channel;
+            g_IpDestino = pStIpDestino;
+            g_Puerto = pStPuerto;
+            com = new ServiceWrapper<ServiceReference.IKBpVariaWCF>(pStIpDestino, pStPuerto).Channel;
         }
         void OnChannelFaulted(object sender, EventArgs e)
         {
