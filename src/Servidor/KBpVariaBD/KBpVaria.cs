@@ -33,10 +33,10 @@ namespace KBpVariaBD
         {
             try
             {
-                object a = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (a == null)
+                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (ret == null)
                     return DBNull.Value;
-                return a;
+                return ret;
             }
             catch (FaultException ex)
             {
@@ -45,18 +45,18 @@ namespace KBpVariaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object a = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (a == null)
+                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (ret == null)
                     return DBNull.Value;
-                return a;
+                return ret;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object a = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (a == null)
+                object ret = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (ret == null)
                     return DBNull.Value;
-                return a;
+                return ret;
             }
             catch (Exception ex)
             {
@@ -69,19 +69,19 @@ namespace KBpVariaBD
                 CommandText = "";
             if (Params == DBNull.Value)
                 Params = "";
-            object[] a;
+            object[] arrParams;
             if ((Params as object[]) != null && !(Params is DBNull))
             {
-                a = (object[])Params;
+                arrParams = (object[])Params;
             }
             else
             {
-                a = new object[1];
-                a[0] = Params;
+                arrParams = new object[1];
+                arrParams[0] = Params;
             }
             try
             {
-                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref a, ref OwnerData);
+                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return ret;
             }
@@ -92,14 +92,14 @@ namespace KBpVariaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref a, ref OwnerData);
+                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return ret;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref a, ref OwnerData);
+                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref arrParams, ref OwnerData);
                 Params = "";
                 return ret;
             }
@@ -292,9 +292,9 @@ namespace KBpVariaBD
             }
             try
             {
-                object[] pDataOUT1;
-                int ret = com.Generic(DataIN, out pDataOUT1);
-                pDataOUT = pDataOUT1;
+                object[] DataOUT;
+                int ret = com.Generic(DataIN, out DataOUT);
+                pDataOUT = DataOUT;
                 return ret;
             }
             catch (FaultException ex)
@@ -391,8 +391,7 @@ namespace KBpVariaBD
             try
             {
                 object[] DataIN = (object[])pDataIN;
-                int ret = com.GenerarRMT(DataIN);
-                return ret;
+                return com.GenerarRMT(DataIN);
             }
             catch (FaultException ex)
             {
@@ -454,26 +453,18 @@ namespace KBpVariaBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] DataIN1;
-                object[] DataOUT1;
-                int ret1;
-
-                DataIN1 = (object[])pDataIN;
-                ret1 = com.EjecutarSQL(DataIN1, out DataOUT1, out pStError);
-                pDataOUT = DataOUT1;
-                return ret1;
+                DataIN = (object[])pDataIN;
+                ret = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                pDataOUT = DataOUT;
+                return ret;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] DataIN1;
-                object[] DataOUT1;
-                int ret1;
-
-                DataIN1 = (object[])pDataIN;
-                ret1 = com.EjecutarSQL(DataIN1, out DataOUT1, out pStError);
-                pDataOUT = DataOUT1;
-                return ret1;
+                DataIN = (object[])pDataIN;
+                ret = com.EjecutarSQL(DataIN, out DataOUT, out pStError);
+                pDataOUT = DataOUT;
+                return ret;
             }
             catch (Exception ex)
             {
